@@ -64,7 +64,7 @@ namespace ALTAVEL
                         }
 
                         ////SmtpClient 설정   (gmail smtp 사용시  도메인에 smtp.gmail.com, 포트는 587 또는 465)
-                        System.Net.Mail.SmtpClient client = new System.Net.Mail.SmtpClient("smtp.gmail.com", 587);
+                        System.Net.Mail.SmtpClient client = new System.Net.Mail.SmtpClient(Environment.GetEnvironmentVariable("SMTP_HOST") ?? "smtp.gmail.com", 587);
                         // Credentials must be set explicitly for port 587, which starts plain and
                         // upgrades with STARTTLS when EnableSsl is true.
                         client.UseDefaultCredentials = false;  
