@@ -33,8 +33,9 @@ namespace Advanced_SendMail.Tests
         {
             // The page counts 47 articles: 47 / 10 + 1 = 5 pages.
             Assert.Equal(Enumerable.Range(1, 5).Select(i => resourcePath + "Result" + i + ".txt"), paths);
+            string[] headlines = Headlines();
             foreach (string path in paths)
-                Assert.Equal(Headlines(), File.ReadAllLines(path));
+                Assert.Equal(headlines, File.ReadAllLines(path));
         }
 
         [Fact]
