@@ -74,10 +74,9 @@ namespace ALTAVEL
 
             using (EventItems.Programming.Reassign.Assign eventItem = new EventItems.Programming.Reassign.Assign())
             {
-                // Integer division turns the listed article count into a page index bound: 47
-                // articles gives 4, 40 gives 4 as well. Convert.ToInt32 throws if the read text is
-                // not a plain number.
-                eventItem.Prepare("cd0429bc-5170-4529-bc03-57111600b4b9", 5, false, () => eventItem.SetProperties(5, "cd0429bc-5170-4529-bc03-57111600b4b9", false, "루프 돌 횟수 assign", "GetData", "Advanced_SendMail", Convert.ToInt32(str_TotalCount) / 10));
+                // The index of the last page of ten: 47 articles gives 4, 40 gives 3.
+                // Convert.ToInt32 throws if the read text is not a plain number.
+                eventItem.Prepare("cd0429bc-5170-4529-bc03-57111600b4b9", 5, false, () => eventItem.SetProperties(5, "cd0429bc-5170-4529-bc03-57111600b4b9", false, "루프 돌 횟수 assign", "GetData", "Advanced_SendMail", (Convert.ToInt32(str_TotalCount) - 1) / 10));
                 eventItem.SetProcessAndTask(p, t, false);
                 EventItem.RetVal = eventItem.Run(() => this.int_TotalCount, o => this.int_TotalCount = o);
             }
@@ -87,8 +86,8 @@ namespace ALTAVEL
                 flow.SetProcessAndTask(p, t);
                 flow.SetRunAction(() =>
                 {
-                    // Runs int_TotalCount + 1 times so the partial last page is included; with 47
-                    // articles that is 5 pages, i = 0 to 4.
+                    // Runs int_TotalCount + 1 times, once a page; with 47 articles that is 5
+                    // pages, i = 0 to 4.
                     for (int i = 0; i < int_TotalCount + 1; i++)
                     {
                         using (GrabTableData eventItem = new GrabTableData())
@@ -169,9 +168,9 @@ namespace ALTAVEL
                         using (InvisibleAreaClick eventItem = new InvisibleAreaClick())
                         {
                             // int_Cnt is spliced into the selector text when this lambda runs, so
-                            // it must be assigned in the previous step. This step is prepared with
-                            // its disable flag set.
-                            eventItem.Prepare("70ba3b3d-2320-4815-86a6-c62d05d2b9ce", 11, true, () => eventItem.SetProperties(11, "70ba3b3d-2320-4815-86a6-c62d05d2b9ce", true, "'PD94bWwgdmVyc2lvbj0nMS4wJyBlbmNvZGluZz0ndXRmLTgnPz48cm9vdD48YXBwIGRpc3RhbmNlPScxMScgcHJvY2Vzc19uYW1lPSdpZXhwbG9yZS5leGUnIGNsYXNzX25hbWU9J0ludGVybmV0IEV4cGxvcmVyX1NlcnZlcicgdGl0bGVfbmFtZT0nQS5XT1JLUyAtIEludGVybmV0IEV4cGxvcmVyJyBzZWxlY3Rvcl9tb2RlPSdpZScgdj0nMi4wJy8+PHdlYmN0cmwgZGlzdGFuY2U9JzAnIHRhZz0nQScgcGFyZW50X2lkPSdwYWdpbmcnIGFhX25hbWU9Jw=='$" + int_Cnt + "$'Jy8+PC9yb290Pg=='", 500, 0, "다음 페이지 클릭", "GetData", "Advanced_SendMail", 0, 0, 3000, null, "None"));
+                            // it must be assigned in the previous step. This step is disabled on
+                            // the last page, which has no next page.
+                            eventItem.Prepare("70ba3b3d-2320-4815-86a6-c62d05d2b9ce", 11, i == int_TotalCount, () => eventItem.SetProperties(11, "70ba3b3d-2320-4815-86a6-c62d05d2b9ce", i == int_TotalCount, "'PD94bWwgdmVyc2lvbj0nMS4wJyBlbmNvZGluZz0ndXRmLTgnPz48cm9vdD48YXBwIGRpc3RhbmNlPScxMScgcHJvY2Vzc19uYW1lPSdpZXhwbG9yZS5leGUnIGNsYXNzX25hbWU9J0ludGVybmV0IEV4cGxvcmVyX1NlcnZlcicgdGl0bGVfbmFtZT0nQS5XT1JLUyAtIEludGVybmV0IEV4cGxvcmVyJyBzZWxlY3Rvcl9tb2RlPSdpZScgdj0nMi4wJy8+PHdlYmN0cmwgZGlzdGFuY2U9JzAnIHRhZz0nQScgcGFyZW50X2lkPSdwYWdpbmcnIGFhX25hbWU9Jw=='$" + int_Cnt + "$'Jy8+PC9yb290Pg=='", 500, 0, "다음 페이지 클릭", "GetData", "Advanced_SendMail", 0, 0, 3000, null, "None"));
                             eventItem.SetProcessAndTask(p, t, false);
                             EventItem.RetVal = eventItem.Run();
                         }

@@ -75,16 +75,20 @@ namespace ALTAVEL
                         // send mail, dispose message
                         try
                         {
-                            // The message is disposed only after a successful send, releasing the
-                            // attachment file handles.
                             client.Send(message);
-                            message.Dispose();
                             eventItem.WriteLog("메일 전송 성공");
                         }
                         catch (Exception e)
                         {
                             // A send failure is only logged, so the run still finishes normally.
                             eventItem.WriteLog("메일 전송 실패 : " + e.Message);
+                        }
+                        finally
+                        {
+                            // Sent or not, this releases the attachment file handles and the
+                            // connection.
+                            message.Dispose();
+                            client.Dispose();
                         }
                     });
                     EventItem.RetVal = eventItem.EventRun();

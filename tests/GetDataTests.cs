@@ -2,8 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using ALTAVEL;
 using Xunit;
@@ -22,32 +20,37 @@ namespace Advanced_SendMail.Tests
             return folder;
         }
 
-        // The headlines as the portal stand-in's page holds them.
-        private static string[] Headlines()
+        // File k holds page k of the portal stand-in's list of count articles: ten headlines a page.
+        private static void AssertResultFiles(string resourcePath, string[] paths, int count)
         {
-            string page = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/portal/news_list"));
-            return Regex.Matches(page, "<a class=\"word-space-kll\"[^>]*>([^<]*)</a>").Cast<Match>().Select(m => WebUtility.HtmlDecode(m.Groups[1].Value)).ToArray();
+            int pages = (count + 9) / 10;
+            Assert.Equal(Enumerable.Range(1, pages).Select(k => resourcePath + "Result" + k + ".txt"), paths);
+            for (int k = 1; k <= pages; k++)
+                Assert.Equal(Enumerable.Range(k * 10 - 9, Math.Min(10, count - k * 10 + 10)).Select(n => "기사 " + n + ": R&D news " + n), File.ReadAllLines(paths[k - 1]));
         }
 
-        private static void AssertResultFiles(string resourcePath, string[] paths)
-        {
-            // The page counts 47 articles: 47 / 10 + 1 = 5 pages.
-            Assert.Equal(Enumerable.Range(1, 5).Select(i => resourcePath + "Result" + i + ".txt"), paths);
-            string[] headlines = Headlines();
-            foreach (string path in paths)
-                Assert.Equal(headlines, File.ReadAllLines(path));
-        }
-
-        [Fact]
-        public void GetDataScrapesEachPageIntoAFileAndHandsThePathsToTheProcess()
+        // The portal stand-in lists count articles under /count/; 40 is a whole number of pages.
+        [Theory]
+        [InlineData("", 47)]
+        [InlineData("/40", 40)]
+        public void GetDataScrapesEachPageIntoAFileAndHandsThePathsToTheProcess(string list, int count)
         {
             string folder = NewFolder();
+            string origin = Environment.GetEnvironmentVariable("BROWSER_ORIGIN");
+            Environment.SetEnvironmentVariable("BROWSER_ORIGIN", origin + list);
             AltaVelProcess p = new AltaVelProcess("Advanced_SendMail", "2P7wRkq4ZRcL1A7k4Dy0+gKemaLAqK88x0I8TS8h6Ok=", "49679e1e-9e7d-11eb-bf3f-47c7d5ddb1a4", false);
             using (T_GetData task = new T_GetData(p, "f42fed5e-993a-4734-bc15-85e12250432d", 2, false, "GetData", @"GetData\GetData.awx", false, "2.2.3.0", "", false, ""))
             {
                 task.ResourcePath = Path.Combine(folder, ".Resource") + "/";
-                task.TaskRun();
-                AssertResultFiles(task.ResourcePath, p.strarr_Attachments);
+                try
+                {
+                    task.TaskRun();
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("BROWSER_ORIGIN", origin);
+                }
+                AssertResultFiles(task.ResourcePath, p.strarr_Attachments, count);
                 Assert.DoesNotContain(task.win_Portal, AltaVel.Application.Window.Opened);
             }
         }
@@ -75,7 +78,7 @@ namespace Advanced_SendMail.Tests
                 Assert.Contains("System.FormatException", await error);
                 Assert.NotEqual(0, run.ExitCode);
                 string resourcePath = Path.Combine(folder, ".Resource") + "/";
-                AssertResultFiles(resourcePath, Directory.GetFiles(resourcePath).OrderBy(f => f).ToArray());
+                AssertResultFiles(resourcePath, Directory.GetFiles(resourcePath).OrderBy(f => f).ToArray(), 47);
             }
         }
     }
