@@ -53,14 +53,12 @@ namespace ALTAVEL
                         message.Body = str_MailBody + "<b>**해당 메일은 RPA로 발송된 메일입니다**</b>"; //본문
                         message.BodyEncoding = Encoding.UTF8;      //본문 인코딩
 
-                        int i;
                         // A null attachment array is treated as no attachments.
-                        for (i = 0; i < (p.strarr_Attachments == null ? 0 : p.strarr_Attachments.Length); i++)
+                        for (int i = 0; i < (p.strarr_Attachments == null ? 0 : p.strarr_Attachments.Length); i++)
                         {
                             // A path that does not exist makes this constructor throw before the
                             // send attempt and outside the try below.
-                            System.Net.Mail.Attachment attachment_mail = new System.Net.Mail.Attachment(p.strarr_Attachments[i]);
-                            message.Attachments.Add(attachment_mail);
+                            message.Attachments.Add(new System.Net.Mail.Attachment(p.strarr_Attachments[i]));
                         }
 
                         ////SmtpClient 설정   (gmail smtp 사용시  도메인에 smtp.gmail.com, 포트는 587 또는 465)
