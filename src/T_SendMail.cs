@@ -9,7 +9,8 @@ namespace ALTAVEL
 {
     /// <summary>
     /// Builds one HTML mail from the sender, receiver, subject and body set by the process,
-    /// attaches every path in strarr_Attachments and sends it through Gmail SMTP.
+    /// attaches every path in strarr_Attachments and sends it over SMTP to smtp.gmail.com, or to
+    /// the host in SMTP_HOST when that is set.
     /// </summary>
     public class T_SendMail : AwWorkerTask
     {
